@@ -348,10 +348,8 @@ namespace ChessGame
 			SoundS.Dispose();
 			SoundPPCLibray.SoundStorage.SoundPlayer.Dispose();
 			MyChessEngine.Dispose();
-			// Throwing out of Closing unwinds Application.Run, and Main's catch then calls
-			// Application.Exit. The sound objects and the engine are already disposed at that
-			// point.
-			throw new Exception("out!");
+			// Closing goes on, so Application.Run returns and the program ends. The sound objects
+			// and the engine are already disposed at that point.
 			
 		}
 

@@ -62,8 +62,8 @@ namespace GalteBex.Chess.Main
             get
             {
                 // The counter is stored per history level, so after UndoMove this reads the clock
-                // of the restored position, with no recount.
-                if (myHalfMoves[myMemoryIndex] >= 50) return true;
+                // of the restored position, with no recount. It counts half moves, 100 for 50 moves.
+                if (myHalfMoves[myMemoryIndex] >= 100) return true;
 
                 return false;
             }
