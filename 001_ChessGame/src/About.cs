@@ -36,7 +36,7 @@ namespace ChessGame
 			// 
 			this.VersionLabel.Location = new System.Drawing.Point(8, 48);
 			this.VersionLabel.Size = new System.Drawing.Size(224, 20);
-			this.VersionLabel.Text = "Version " + Application.ProductVersion;
+			this.VersionLabel.Text = "Version " + typeof(About).Assembly.GetName().Version;
 			this.VersionLabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 			// 
 			// OkButton
