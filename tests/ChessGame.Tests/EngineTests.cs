@@ -109,6 +109,17 @@ namespace ChessGame.Tests
         }
 
         [Fact]
+        public void LevelSharesTheClockBetweenMoves()
+        {
+            // 3 seconds for the whole game and no move count: 30 moves left, 100 ms for this one
+            engine.Level(0, 3, 0);
+            DateTime start = DateTime.Now;
+            engine.Go();
+            Assert.NotNull(WaitFor("move ", 4000));
+            Assert.True((DateTime.Now - start).TotalSeconds < 2);
+        }
+
+        [Fact]
         public void MoveNowEndsTheSearch()
         {
             engine.SetTime(60000);

@@ -159,6 +159,16 @@ namespace ChessGame.Tests
         }
 
         [Fact]
+        public void SkinSelectorMakesTheChosenSkinCurrent()
+        {
+            SkinEngine skins = new SkinEngine();
+            SkinSelector dialog = new SkinSelector(skins);
+            ((ListBox)Field(dialog, "SkinList")).SelectedIndex = 2;
+            Call(dialog, "OkButton_Click", dialog, EventArgs.Empty);
+            Assert.Same(skins.Skins[2], skins.CurrentSkin);
+        }
+
+        [Fact]
         public void PromotionGivesTheTappedPiece()
         {
             ImageList list = Pieces(Color.White);
