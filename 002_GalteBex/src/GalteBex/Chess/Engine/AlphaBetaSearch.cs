@@ -199,7 +199,7 @@ namespace GalteBex.Chess.Engine
             return move;
         }
 
-        public static bool SameMove(Move a, Move b)
+        private static bool SameMove(Move a, Move b)
         {
             return a.from == b.from && a.to == b.to && a.promote == b.promote;
         }
