@@ -340,6 +340,7 @@ namespace ChessGame
 			Graphics g=Graphics.FromImage(bitmap);
 			
 			bdrawer.PaintBoard(g,0,0,BoardPictureBox.Width,BoardPictureBox.Height,MyChessEngine.Print());
+			g.Dispose();
 			BoardPictureBox.Image=bitmap;
 		}
 

@@ -106,6 +106,12 @@ namespace ChessGame.Tests
             Exception refused = Assert.Throws<Exception>(delegate { engine.UserMove("e2e5"); });
             Assert.Equal("Not a possible move for the piece", refused.Message);
             Assert.Equal("rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1", engine.SavePos());
+
+            // The king may not step onto the en passant square that another pawn attacks
+            engine.Force();
+            engine.SetBoard("4k3/2p5/8/3pK3/8/8/8/8 w - d6 0 1");
+            refused = Assert.Throws<Exception>(delegate { engine.UserMove("e5d6"); });
+            Assert.Equal("Move into check", refused.Message);
         }
 
         [Fact]

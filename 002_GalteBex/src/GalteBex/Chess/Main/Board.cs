@@ -330,10 +330,10 @@ namespace GalteBex.Chess.Main
                 // check afterwards.
                 if (index == to) continue;
 
-                // When the move lands on the en passant square every opponent pawn is ignored,
+                // When a pawn lands on the en passant square every opponent pawn is ignored,
                 // which covers the pawn removed by the en passant capture.
                 if (face >= 5)
-                    if (to == myPassants[myMemoryIndex])
+                    if (to == myPassants[myMemoryIndex] && myBoard[myPlayer, from] >= 5)
                         continue;
 
                 ulong AttackMask = BoardC.BitFaceAttack[face, index];
