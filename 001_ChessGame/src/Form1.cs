@@ -68,7 +68,7 @@ namespace ChessGame
 		private bool lastMoveOk;
 		private ChessMove myMove;
 		private Rectangle rect;
-		private int CurrenPieceCount;
+		private int CurrentPieceCount;
 		private bool refresh=true;
 		private System.Collections.Queue logQueue=new System.Collections.Queue();
 		private System.Windows.Forms.ImageList list;
@@ -206,7 +206,7 @@ namespace ChessGame
 			// 
 			this.EasyMenuItem.Checked = true;
 			this.EasyMenuItem.Text = "Easy";
-			this.EasyMenuItem.Click += new System.EventHandler(this.EAsyGame_MenuITem_Click);
+			this.EasyMenuItem.Click += new System.EventHandler(this.EasyGameItem_Click);
 			// 
 			// AverageMenuItem
 			// 
@@ -367,13 +367,13 @@ namespace ChessGame
 
 
 			((HumanChessPlayer) BlackPlayer).OnPlay+=new PlayDelegate(BlackPlayer_OnPlay);
-			((HumanChessPlayer) BlackPlayer).OnOtherPlayerMovePerformed+=new PerformMove(bp_OnOtherPlayerMovePerformed);
+			((HumanChessPlayer) BlackPlayer).OnOtherPlayerMovePerformed+=new PerformMove(BlackPlayer_OnOtherPlayerMovePerformed);
 			((HumanChessPlayer) BlackPlayer).OnInvalidMove+=new InvalidMoveDelegate(BlackPlayer_OnInvalidMove);
 			((HumanChessPlayer) BlackPlayer).OnGameOver+=new GameOverDelegate(BlackPlayer_OnGameOver);
 			
 
 			((HumanChessPlayer) WhitePlayer).OnPlay+=new PlayDelegate(WhitePlayer_OnPlay);
-			((HumanChessPlayer) WhitePlayer).OnOtherPlayerMovePerformed+=new PerformMove(hp_OnOtherPlayerMovePerformed);
+			((HumanChessPlayer) WhitePlayer).OnOtherPlayerMovePerformed+=new PerformMove(WhitePlayer_OnOtherPlayerMovePerformed);
 			((HumanChessPlayer) WhitePlayer).OnInvalidMove+=new InvalidMoveDelegate(WhitePlayer_OnInvalidMove);
 			((HumanChessPlayer) WhitePlayer).OnGameOver+=new GameOverDelegate(WhitePlayer_OnGameOver);
 
@@ -384,7 +384,7 @@ namespace ChessGame
 			MyChessEngine.New();
 			MyChessEngine.Force();
 			currentboard=MyChessEngine.Print();
-			CurrenPieceCount=PieceCount(currentboard);
+			CurrentPieceCount=PieceCount(currentboard);
 		
 
 			// White always moves first. If wp is PocketPC, WhitePlayer_OnPlay starts the engine
@@ -487,7 +487,7 @@ namespace ChessGame
 			else
 			{
 
-				char letterOldPosition=BoardDrawer.GetLetter((int) LastSelectedPosition.X,(int) LastSelectedPosition.Y,currentboard);
+				char letterOldPosition=BoardDrawer.GetLetter(LastSelectedPosition.X,LastSelectedPosition.Y,currentboard);
 				string tokenType="";
 				// A pawn reaching the far rank triggers the promotion dialog. Lowercase 'p' is
 				// black and promotes on row 7, uppercase 'P' is white and promotes on row 0. The
@@ -534,8 +534,8 @@ namespace ChessGame
 			currentboard=MyChessEngine.Print();
 			// A capture is detected by comparing the count of piece letters on the board before
 			// and after the move.
-			int oldcount=CurrenPieceCount;
-			CurrenPieceCount=PieceCount(currentboard);
+			int oldcount=CurrentPieceCount;
+			CurrentPieceCount=PieceCount(currentboard);
 
 			if (lastMoveOk)
 			{
@@ -553,7 +553,7 @@ namespace ChessGame
 				
 				currentSound=null;
 
-				if (oldcount>CurrenPieceCount )
+				if (oldcount>CurrentPieceCount )
 					SoundPPCLibray.SoundStorage.SoundPlayer.Play(SoundS["eat"]);
 				else
 					SoundPPCLibray.SoundStorage.SoundPlayer.Play(SoundS["move"]);
@@ -584,13 +584,13 @@ namespace ChessGame
 		/// Counts ASCII letters in the engine's printed board, and every piece is printed as a
 		/// letter. For example, the starting position gives 32.
 		/// </summary>
-		private int PieceCount(string cad)
+		private int PieceCount(string board)
 		{
 			int count=0;
 			byte a=0;
-			for (int i=0;i<cad.Length;i++)
+			for (int i=0;i<board.Length;i++)
 			{
-				a=Convert.ToByte(cad[i]);
+				a=Convert.ToByte(board[i]);
 				if ((a>=97 && a<=122) || (a>=65 && a<=90))
 				{
 					count++;
@@ -734,13 +734,13 @@ namespace ChessGame
 
 		}
 
-		private void hp_OnOtherPlayerMovePerformed(IPlayer player, IMove move)
+		private void WhitePlayer_OnOtherPlayerMovePerformed(IPlayer player, IMove move)
 		{
 
-			int oldcount=CurrenPieceCount;
+			int oldcount=CurrentPieceCount;
 			currentboard=MyChessEngine.myBoard.PrintBoard();
-			CurrenPieceCount=PieceCount(currentboard);
-			if (oldcount>CurrenPieceCount )
+			CurrentPieceCount=PieceCount(currentboard);
+			if (oldcount>CurrentPieceCount )
 				SoundPPCLibray.SoundStorage.SoundPlayer.Play(SoundS["eat"]);
 			else
 				SoundPPCLibray.SoundStorage.SoundPlayer.Play(SoundS["move"]);
@@ -748,13 +748,13 @@ namespace ChessGame
 			CheckStatus();
 		}
 
-		private void bp_OnOtherPlayerMovePerformed(IPlayer player, IMove move)
+		private void BlackPlayer_OnOtherPlayerMovePerformed(IPlayer player, IMove move)
 		{
 
-			int oldcount=CurrenPieceCount;
+			int oldcount=CurrentPieceCount;
 			currentboard=MyChessEngine.myBoard.PrintBoard();
-			CurrenPieceCount=PieceCount(currentboard);
-			if (oldcount>CurrenPieceCount )
+			CurrentPieceCount=PieceCount(currentboard);
+			if (oldcount>CurrentPieceCount )
 				SoundPPCLibray.SoundStorage.SoundPlayer.Play(SoundS["eat"]);
 			else
 				SoundPPCLibray.SoundStorage.SoundPlayer.Play(SoundS["move"]);
@@ -825,12 +825,12 @@ namespace ChessGame
 			{
 				if (CurrentPlayer.Color==PieceColor.White)
 				{
-					bp_OnOtherPlayerMovePerformed(null,null);				
+					BlackPlayer_OnOtherPlayerMovePerformed(null,null);				
 					BlackPlayer_OnPlay(null);					
 				}
 				else
 				{
-					hp_OnOtherPlayerMovePerformed(null,null);
+					WhitePlayer_OnOtherPlayerMovePerformed(null,null);
 					WhitePlayer_OnPlay(null);
 				}
 
@@ -881,7 +881,7 @@ namespace ChessGame
 			PlaySoundsMenuItem.Checked=!(SoundPPCLibray.SoundStorage.SoundPlayer.Mute=!SoundPPCLibray.SoundStorage.SoundPlayer.Mute);
 		}
 
-		private void EAsyGame_MenuITem_Click(object sender, System.EventArgs e)
+		private void EasyGameItem_Click(object sender, System.EventArgs e)
 		{
 			EasyMenuItem.Checked=true;
 			AverageMenuItem.Checked=!EasyMenuItem.Checked;
