@@ -626,22 +626,22 @@ namespace GalteBex.Chess.Main
             for (byte from = 0; from < 64; from++)
             {
                 /* QUICKLIFT SKIP */
-                byte al = myBoard[myPlayer, from];
-                if (al == 7) continue;
-                if (al != 4)
+                byte face = myBoard[myPlayer, from];
+                if (face == 7) continue;
+                if (face != 4)
                 {
                     // A fast filter: a piece whose attack and move masks miss the block mask
                     // cannot answer the check.
-                    ulong attack = BoardC.BitFaceAttack[al, from];   // quick sieve #1
-                    attack |= BoardC.BitFaceMove[al, from];          // quick sieve #2
+                    ulong attack = BoardC.BitFaceAttack[face, from];   // quick sieve #1
+                    attack |= BoardC.BitFaceMove[face, from];          // quick sieve #2
                     if ((attack & BlockCheckMask) == 0)
-                        if (al < 5) continue;
+                        if (face < 5) continue;
                 }
 
                 int x, y;
                 byte index;
                 
-                if (al == 2 || al == 1)
+                if (face == 2 || face == 1)
                 {
                     /* EAST */
                     x = (from % 8) + 1;
@@ -662,7 +662,7 @@ namespace GalteBex.Chess.Main
                                 moves[toplace].SortScore = 0;
 
                                 if (myBoard[myOpponent, index] != 7)
-                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                                 toplace++;
                             }
@@ -686,7 +686,7 @@ namespace GalteBex.Chess.Main
                                 moves[toplace].SortScore = 0;
 
                                 if (myBoard[myOpponent, index] != 7)
-                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                                 toplace++;
                             }
@@ -710,7 +710,7 @@ namespace GalteBex.Chess.Main
                                 moves[toplace].SortScore = 0;
 
                                 if (myBoard[myOpponent, index] != 7)
-                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                                 toplace++;
                             }
@@ -734,7 +734,7 @@ namespace GalteBex.Chess.Main
                                 moves[toplace].SortScore = 0;
 
                                 if (myBoard[myOpponent, index] != 7)
-                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                                 toplace++;
                             }
@@ -742,10 +742,10 @@ namespace GalteBex.Chess.Main
                     }
 
                     // A rook has no diagonals; a queen falls through to the next block.
-                    if (al == 2) continue;
+                    if (face == 2) continue;
                 }
 
-                if (al == 3 || al == 1)
+                if (face == 3 || face == 1)
                 {
                     /* NORTHEAST */
                     x = (from % 8) + 1;
@@ -764,7 +764,7 @@ namespace GalteBex.Chess.Main
                                 moves[toplace].SortScore = 0;
 
                                 if (myBoard[myOpponent, index] != 7)
-                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                                 toplace++;
                             }
@@ -788,7 +788,7 @@ namespace GalteBex.Chess.Main
                                 moves[toplace].SortScore = 0;
 
                                 if (myBoard[myOpponent, index] != 7)
-                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                                 toplace++;
                             }
@@ -812,7 +812,7 @@ namespace GalteBex.Chess.Main
                                 moves[toplace].SortScore = 0;
 
                                 if (myBoard[myOpponent, index] != 7)
-                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                                 toplace++;
                             }
@@ -836,14 +836,14 @@ namespace GalteBex.Chess.Main
                                 moves[toplace].SortScore = 0;
 
                                 if (myBoard[myOpponent, index] != 7)
-                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                                    moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                                 toplace++;
                             }
                         if (myBoard[myOpponent, index] != 7) break;
                     }
                 }
-                else if (al == 6)
+                else if (face == 6)
                 {
                     x = (from % 8);
                     y = (from / 8);
@@ -972,7 +972,7 @@ namespace GalteBex.Chess.Main
                             }
                     }
                 }
-                else if (al == 5)
+                else if (face == 5)
                 {
                     x = (from % 8);
                     y = (from / 8);
@@ -1095,7 +1095,7 @@ namespace GalteBex.Chess.Main
                             }
                     }
                 }
-                else if (al == 4)
+                else if (face == 4)
                 {
                     /* CASTLING IS NOT AN ISSUE, AVOIDING CHECK */
 
@@ -1128,7 +1128,7 @@ namespace GalteBex.Chess.Main
                     }
 
                 }
-                else if (al == 0)
+                else if (face == 0)
                 {
                     // The eight knight jumps as (dx, dy) pairs; the bounds test discards those
                     // that leave the board.
@@ -1174,14 +1174,14 @@ namespace GalteBex.Chess.Main
             int toplace = p;
             for (byte from = 0; from < 64; from++)
             {
-                byte al = myBoard[myPlayer, from];
+                byte face = myBoard[myPlayer, from];
 
-                if (al == 7) continue;
+                if (face == 7) continue;
 
                 int x, y;
                 byte index;
 
-                if (al == 2 || al == 1)
+                if (face == 2 || face == 1)
                 {
                     x = (from % 8) + 1;
                     y = (from / 8);
@@ -1200,7 +1200,7 @@ namespace GalteBex.Chess.Main
                         moves[toplace].SortScore = 0;
 
                         if (myBoard[myOpponent, index] != 7)
-                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                         toplace++;
 
@@ -1222,7 +1222,7 @@ namespace GalteBex.Chess.Main
                         moves[toplace].SortScore = 0;
 
                         if (myBoard[myOpponent, index] != 7)
-                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                         toplace++;
 
@@ -1243,7 +1243,7 @@ namespace GalteBex.Chess.Main
                         moves[toplace].SortScore = 0;
 
                         if (myBoard[myOpponent, index] != 7)
-                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                         toplace++;
 
@@ -1264,16 +1264,16 @@ namespace GalteBex.Chess.Main
                         moves[toplace].SortScore = 0;
 
                         if (myBoard[myOpponent, index] != 7)
-                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                         toplace++;
                         if (myBoard[myOpponent, index] != 7) break;
                     }
 
-                    if (al == 2) continue;
+                    if (face == 2) continue;
                 }
 
-                if (al == 3 || al == 1)
+                if (face == 3 || face == 1)
                 {
                     x = (from % 8) + 1;
                     y = (from / 8) + 1;
@@ -1289,7 +1289,7 @@ namespace GalteBex.Chess.Main
                         moves[toplace].SortScore = 0;
 
                         if (myBoard[myOpponent, index] != 7)
-                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                         toplace++;
 
@@ -1310,7 +1310,7 @@ namespace GalteBex.Chess.Main
                         moves[toplace].SortScore = 0;
 
                         if (myBoard[myOpponent, index] != 7)
-                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                         toplace++;
 
@@ -1332,7 +1332,7 @@ namespace GalteBex.Chess.Main
                         moves[toplace].SortScore = 0;
 
                         if (myBoard[myOpponent, index] != 7)
-                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                         toplace++;
 
@@ -1354,13 +1354,13 @@ namespace GalteBex.Chess.Main
                         moves[toplace].SortScore = 0;
 
                         if (myBoard[myOpponent, index] != 7)
-                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[al] / 10;
+                            moves[toplace].SortScore = BoardC.FaceValue[myBoard[myOpponent, index]] - BoardC.FaceValue[face] / 10;
 
                         toplace++;
                         if (myBoard[myOpponent, index] != 7) break;
                     }
                 }
-                else if (al == 6)
+                else if (face == 6)
                 {
                     x = (from % 8);
                     y = (from / 8);
@@ -1476,7 +1476,7 @@ namespace GalteBex.Chess.Main
 
                     }
                 }
-                else if (al == 5)
+                else if (face == 5)
                 {
                     x = (from % 8);
                     y = (from / 8);
@@ -1588,7 +1588,7 @@ namespace GalteBex.Chess.Main
                         }
                     }
                 }
-                else if (al == 4)
+                else if (face == 4)
                 {
                     int[] move = new int[16] { 1, 1, 1, -1, 1, 0, -1, 1, -1, -1, -1, 0, 0, 1, 0, -1 };
 
@@ -1628,7 +1628,7 @@ namespace GalteBex.Chess.Main
                         if (from == 4)
                         {
                             // kside castling
-                            if (ValidatePseudoMove(from, 6, al))
+                            if (ValidatePseudoMove(from, 6, face))
                             {
                                 moves[toplace].from = from;
                                 moves[toplace].to = 6;
@@ -1638,7 +1638,7 @@ namespace GalteBex.Chess.Main
                             }
 
                             // qside castling
-                            if (ValidatePseudoMove(from, 2, al))
+                            if (ValidatePseudoMove(from, 2, face))
                             {
                                 moves[toplace].from = from;
                                 moves[toplace].to = 2;
@@ -1653,7 +1653,7 @@ namespace GalteBex.Chess.Main
                         if (from==60)
                         {
                             // kside castling
-                            if (ValidatePseudoMove(from, 62, al))
+                            if (ValidatePseudoMove(from, 62, face))
                             {
                                 moves[toplace].from = from;
                                 moves[toplace].to = 62;
@@ -1663,7 +1663,7 @@ namespace GalteBex.Chess.Main
                             }
 
                             // qside castling
-                            if (ValidatePseudoMove(from, 58, al))
+                            if (ValidatePseudoMove(from, 58, face))
                             {
                                 moves[toplace].from = from;
                                 moves[toplace].to = 58;
@@ -1675,7 +1675,7 @@ namespace GalteBex.Chess.Main
                         }
                     }
                 }
-                else if (al == 0)
+                else if (face == 0)
                 {
                     // Knight moves are only tested for a line opened through the source square,
                     // since a knight never gives check to its own king.
@@ -2112,7 +2112,7 @@ namespace GalteBex.Chess.Main
                     {
                         // A digit skips that many empty squares; minus one because x is raised by
                         // one after every character.
-                        x += ((int)(tokens[tokenCnt][i]) - 48 - 1);
+                        x += (tokens[tokenCnt][i] - 48 - 1);
                     }
                     x++;
 
@@ -2312,13 +2312,13 @@ namespace GalteBex.Chess.Main
 
                 for (byte x = 0; x < 8; x++)
                 {
-                    ulong ln = BoardC.Bit[y * 8 + x];
+                    ulong squareBit = BoardC.Bit[y * 8 + x];
 
-                    if ((ln & this.myEmpty) != 0) // Empty nullbyte board square
+                    if ((squareBit & this.myEmpty) != 0) // Empty nullbyte board square
                     {
                         rep += ' ';
                     }
-                    else if ((ln & this.myPlayerPieces) != 0)
+                    else if ((squareBit & this.myPlayerPieces) != 0)
                     {
 
                         rep += GlobalC.PieceFace[myPlayer, myBoard[myPlayer, y * 8 + x]];
