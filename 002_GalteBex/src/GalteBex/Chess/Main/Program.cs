@@ -141,18 +141,18 @@ namespace GalteBex.Chess.Main
 								reply+="Usage: hashsize <Size in MB>";
 						} else if (line=="level")
 						{
-							string[] args2=param.Split(' ');
-							if (args2.Length!=3)
+							string[] levelArgs=param.Split(' ');
+							if (levelArgs.Length!=3)
 								reply+="Usage: level moves time(mm:ss) increment";
 							else
 							{
-								string[] time=args2[1].Split(':');
+								string[] time=levelArgs[1].Split(':');
 								// "5:30" gives 5*60+30 = 330 seconds; a bare "5" counts as 5 minutes,
 								// 300 seconds.
 								int gametime=Int32.Parse(time[0])*60;
 								if (time.Length==2)
 									gametime+=Int32.Parse(time[1]);
-								time=args2[2].Split(':');
+								time=levelArgs[2].Split(':');
 								int increment;
 								// Unlike the game time, a bare increment is taken as seconds, so "2"
 								// means 2 and "1:00" means 60.
@@ -164,7 +164,7 @@ namespace GalteBex.Chess.Main
 								else
 									increment=Int32.Parse(time[0]);
 
-								engine.Level(Int32.Parse(args2[0]),gametime,increment);
+								engine.Level(Int32.Parse(levelArgs[0]),gametime,increment);
 							}
 						} else if (line=="log")
 						{
